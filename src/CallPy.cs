@@ -1,0 +1,63 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Windows.Forms;
+using System.Diagnostics;
+namespace FileEncrypt
+{
+    public class CallPy : System.Windows.Forms.Form
+    {
+        System.ComponentModel.IContainer components = null;
+
+        public CallPy()
+        {
+            this.InitializeComponent();
+        }
+        private void CallPy_Load(object sender, EventArgs e)
+        {
+            string[] args = Environment.GetCommandLineArgs();
+
+            string PyScriptLocation = "python.exe";
+            string PythonScript = "C:\\Users\\jdoe\\Documents\\drop_downval.py"; 
+            ProcessStartInfo ScriptStart = new ProcessStartInfo(PyScriptLocation);
+
+            ScriptStart.UseShellExecute = false;
+            ScriptStart.RedirectStandardOutput = true;
+
+            ScriptStart.Arguments = PythonScript + " " + "Test_Var";
+            Process RunScript = new Process();
+            RunScript.StartInfo = ScriptStart;
+            RunScript.Start();
+            StreamReader testReport = RunScript.StandardOutput;
+            string fq_path = testReport.ReadToEnd();
+            RunScript.WaitForExit();
+            RunScript.Close();
+            Console.WriteLine(fq_path);
+            this.Close();
+        }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.SuspendLayout();
+            // 
+            // CallPy
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(9F, 20F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(278, 244);
+            this.Name = "CallPy";
+            this.Text = "CallPy";
+            this.Load += new System.EventHandler(this.CallPy_Load);
+            this.ResumeLayout(false);
+
+        }
+    }
+}
