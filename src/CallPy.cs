@@ -9,6 +9,12 @@ namespace FileEncrypt
     {
         System.ComponentModel.IContainer components = null;
 
+        [STAThread]
+        static void Main()
+        {
+            Application.Run(new CallPy());
+        }
+
         public CallPy()
         {
             this.InitializeComponent();

@@ -13,6 +13,12 @@ namespace FileEncrypt
         RijndaelManaged RMCrypto = new RijndaelManaged();
         System.ComponentModel.IContainer components = null;
 
+        [STAThread]
+        static void Main()
+        {
+            Application.Run(new CommonInterface());
+        }
+
         public CommonInterface()
         {
             this.InitializeComponent();

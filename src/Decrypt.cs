@@ -11,6 +11,12 @@ namespace FileEncrypt
     {
         System.ComponentModel.IContainer components = null;
 
+        [STAThread]
+        static void Main()
+        {
+            Application.Run(new Decrypt());
+        }
+
         public Decrypt()
         {
             this.InitializeComponent();

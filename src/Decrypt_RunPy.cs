@@ -13,6 +13,12 @@ namespace FileEncrypt
         RijndaelManaged RMCrypto = new RijndaelManaged();
         System.ComponentModel.IContainer components = null;
 
+        [STAThread]
+        static void Main()
+        {
+            Application.Run(new Decrypt_RunPy());
+        }
+
         public Decrypt_RunPy()
         {
             this.InitializeComponent();

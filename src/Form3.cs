@@ -14,6 +14,12 @@ namespace FileEncrypt
         RijndaelManaged RMCrypto = new RijndaelManaged();
         System.ComponentModel.IContainer components = null;
 
+        [STAThread]
+        static void Main()
+        {
+            Application.Run(new Form3());
+        }
+
         public Form3()
         {
             this.InitializeComponent();

@@ -12,6 +12,12 @@ namespace FileEncrypt
         RijndaelManaged RMCrypto = new RijndaelManaged();
         System.ComponentModel.IContainer components = null;
 
+        [STAThread]
+        static void Main()
+        {
+            Application.Run(new Form4());
+        }
+
         public Form4()
         {
             this.InitializeComponent();
