@@ -28,11 +28,11 @@ namespace FileEncrypt
             //Comprobamos si la ruta de los logs ha sido especificada corectamente en el archivo de configuración
             if (String.IsNullOrEmpty(pathlog))
             {
-                pathlog = @"Logs\";
+                pathlog = @"Logs" + Path.DirectorySeparatorChar;
             }
             else
             {
-                pathlog = pathlog + @"\";
+                pathlog = pathlog + Path.DirectorySeparatorChar;
                 aperturaMultiple = true;
             }
             //Generamos el separador entre cada ejecución. Este se ve también reflejado en la exception por si lanza algún error
@@ -62,8 +62,7 @@ namespace FileEncrypt
 
                 foreach (var item in files)
                 {
-                    string[] filetext = item.Split('\\');
-                    string filename = filetext[filetext.Length - 1];
+                    string filename = Path.GetFileName(item);
                     //Patrón de busqueda para filtrar los archivos a encriptar
                     var regularExpressionsNames = ConfigurationManager.AppSettings["Galrator.RegularExpressionsName"];
                     var listRegularExpressionsNames = regularExpressionsNames.Split(';');
@@ -74,13 +73,13 @@ namespace FileEncrypt
                             //En este punto, se comprobaba en el bloque anterior si eran los archivos correctos o no
                             var year = DateTime.Now.Year.ToString();
                             //Comprobamos si la carpeta existe, y si no es asi la creamos
-                            if (!File.Exists(pathAEncriptado + @"\" + year))
+                            if (!File.Exists(Path.Combine(pathAEncriptado, year)))
                             {
                                 //Creamos la carpeta
-                                DirectoryInfo carpetaHitorico = Directory.CreateDirectory(pathAEncriptado + @"\" + year);
+                                DirectoryInfo carpetaHitorico = Directory.CreateDirectory(Path.Combine(pathAEncriptado, year));
                             }
                             //Comprobamos si el archivo ya estaba encriptado
-                            if (File.Exists(pathAEncriptado + @"\" + year + @"\" + nombrePrefijo + filename))
+                            if (File.Exists(Path.Combine(pathAEncriptado, year, nombrePrefijo + filename)))
                             {
                                 logwriter.WriteLine("El archivo: " + filename + " ya se encuentra encriptado.");
 
@@ -107,7 +106,7 @@ namespace FileEncrypt
                                     var cryptFile = FileEncrypt(texto, ref hash);
                                     reader.Close();
 
-                                    TextWriter txWriter = new StreamWriter(pathAEncriptado + @"\" + year + @"\" + nombrePrefijo + filename);//Archivo encriptado
+                                    TextWriter txWriter = new StreamWriter(Path.Combine(pathAEncriptado, year, nombrePrefijo + filename));//Archivo encriptado
                                     txWriter.WriteLine(cryptFile);
                                     txWriter.Close();
                                     logwriter.WriteLine("El archivo: " + filename + " se encriptó con éxito.");
