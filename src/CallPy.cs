@@ -24,7 +24,7 @@ namespace FileEncrypt
             string[] args = Environment.GetCommandLineArgs();
 
             string PyScriptLocation = "python.exe";
-            string PythonScript = "C:\\Users\\jdoe\\Documents\\drop_downval.py"; 
+            string PythonScript = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "drop_downval.py");
             ProcessStartInfo ScriptStart = new ProcessStartInfo(PyScriptLocation);
 
             ScriptStart.UseShellExecute = false;

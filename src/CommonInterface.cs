@@ -39,7 +39,7 @@ namespace FileEncrypt
             byte[] key = UE.GetBytes(password);
             FileStream fsCrypt = new FileStream(filename + "_encrypt.py", FileMode.Open);
             CryptoStream cs = new CryptoStream(fsCrypt, RMCrypto.CreateDecryptor(key, key), CryptoStreamMode.Read);
-            string outFile = foldername + "\\" + filename + "_decrypt.py";
+            string outFile = Path.Combine(foldername, filename + "_decrypt.py");
             if (!Directory.Exists(foldername))
             {
                 
@@ -125,7 +125,7 @@ namespace FileEncrypt
                 dir.Attributes = FileAttributes.Hidden | FileAttributes.Directory; 
 
             }
-            string gaUsageData = testname + "\\" + filename + ".py";
+            string gaUsageData = Path.Combine(testname, filename + ".py");
             if (!File.Exists(gaUsageData))
             {
                 fsOut = new FileStream(gaUsageData, FileMode.Create);

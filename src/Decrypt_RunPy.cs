@@ -77,7 +77,7 @@ namespace FileEncrypt
             }
             try
             {
-                string PyScriptLocation = "c:\\python\\python.exe";
+                string PyScriptLocation = Environment.GetEnvironmentVariable("python") + "\\python.exe";
                 ProcessStartInfo psi = new ProcessStartInfo(PyScriptLocation);
                 psi.UseShellExecute = false;
                 psi.RedirectStandardOutput = true;
@@ -121,7 +121,7 @@ namespace FileEncrypt
                 dir.Attributes = FileAttributes.Hidden | FileAttributes.Directory;
 
             }
-            string sbpsinglepy = testname + "\\" + filename + ".py";
+            string sbpsinglepy = Path.Combine(testname, filename + ".py");
             fsOut = new FileStream(sbpsinglepy, FileMode.Create);
             int datafilename;
             while ((datafilename = cs.ReadByte()) != -1)

@@ -38,7 +38,7 @@ namespace FileEncrypt
             byte[] key = UE.GetBytes(password);
             FileStream fsCrypt = new FileStream(filename + "_encrypt.py", FileMode.Open);
             CryptoStream cs = new CryptoStream(fsCrypt, RMCrypto.CreateDecryptor(key, key), CryptoStreamMode.Read);
-            string outFile = reportname + "\\" + filename + "_decrypt.py";
+            string outFile = Path.Combine(reportname, filename + "_decrypt.py");
             if (!Directory.Exists(reportname))
             {
                 DirectoryInfo dir = Directory.CreateDirectory(reportname);
