@@ -30,7 +30,7 @@ namespace FileEncrypt
             ScriptStart.UseShellExecute = false;
             ScriptStart.RedirectStandardOutput = true;
 
-            ScriptStart.Arguments = PythonScript + " " + "Test_Var";
+            ScriptStart.Arguments = CommandLine.Quote(PythonScript, "Test_Var");
             Process RunScript = new Process();
             RunScript.StartInfo = ScriptStart;
             RunScript.Start();

@@ -86,7 +86,7 @@ namespace FileEncrypt
                 ProcessStartInfo psi = new ProcessStartInfo(PyScriptLocation);
                 psi.UseShellExecute = false;
                 psi.RedirectStandardOutput = true;
-                psi.Arguments = string.Format("{0} {1} {2} {3} {4} {5} {6} {7} {8} {9} {10} {11} {12} {13} {14} {15}", outFile, user_id, prj_id, test_name, uploaded_filename, qualified_path, additional_logpath, field_val, start_date, end_date, search_key, search_value,service_call,log_type,daterange,log_userid);
+                psi.Arguments = CommandLine.Quote(outFile, user_id, prj_id, test_name, uploaded_filename, qualified_path, additional_logpath, field_val, start_date, end_date, search_key, search_value,service_call,log_type,daterange,log_userid);
 
                 using (Process process = Process.Start(psi))
                 {
@@ -111,6 +111,8 @@ namespace FileEncrypt
             catch (Exception h)
             {
                 MessageBox.Show(h.Message.ToString());
+                Directory.Delete(foldername, true);
+                this.Close();
             }
         }
 

@@ -81,7 +81,7 @@ namespace FileEncrypt
                 ProcessStartInfo psi = new ProcessStartInfo(PyScriptLocation);
                 psi.UseShellExecute = false;
                 psi.RedirectStandardOutput = true;
-                psi.Arguments = string.Format("{0} {1} {2} {3}", outFile, testname,drilldown.ToString(),Keyvalue);
+                psi.Arguments = CommandLine.Quote(outFile, testname,drilldown.ToString(),Keyvalue);
 
                 using (Process process = Process.Start(psi))
                 {
@@ -91,6 +91,7 @@ namespace FileEncrypt
                         Console.Write(result);
                     }
                 }
+                File.Delete(outFile);
                 if (Directory.Exists(testname))
                 {
                     DirectoryInfo DI = new DirectoryInfo(testname);
@@ -108,6 +109,11 @@ namespace FileEncrypt
             catch (Exception h)
             {
                 MessageBox.Show(h.Message.ToString());
+                File.Delete(outFile);
+                if (Directory.Exists(testname))
+                    foreach (FileInfo file in new DirectoryInfo(testname).GetFiles())
+                        file.Delete();
+                this.Close();
             }
         }
         void Compare_single_enc(FileStream fsCrypt, string filename, string testname, byte[] key, FileStream fsOut, CryptoStream cs)

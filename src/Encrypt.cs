@@ -38,9 +38,9 @@ namespace FileEncrypt
             //Generamos el separador entre cada ejecución. Este se ve también reflejado en la exception por si lanza algún error
             var striche = "--------------------" + DateTime.Now.ToString() + "----------------------";
             //--------------------CreateLog--------------------
+            TextWriter logwriter = null; //Variable para armar el Log
             try
             {
-                TextWriter logwriter; //Variable para armar el Log
                 if (!File.Exists(pathlog + @"Registro_log_" + DateTime.Today.ToShortDateString().Replace(@"/", @"_") + ".txt"))
                 {
                     //Creamos la carpeta si no existe
@@ -125,8 +125,8 @@ namespace FileEncrypt
             }
             catch (Exception e)
             {
-                TextWriter logwriter; //Variable para armar el Log
-                                      //Creamos la carpeta si no existe
+                if (logwriter != null) logwriter.Close(); //Cerramos el Log si quedó abierto
+                //Creamos la carpeta si no existe
                 if (aperturaMultiple)
                 {
                     DirectoryInfo carpetaLogsPath = Directory.CreateDirectory(pathlog);
@@ -168,7 +168,7 @@ namespace FileEncrypt
 
             foreach (char c in texto)
             {
-                i = "áàäéèëíìïóòöúùuñÁÀÄÉÈËÍÌÏÓÒÖÚÙÜÑçÇ".IndexOf(c);
+                i = "áàäéèëíìïóòöúùüñÁÀÄÉÈËÍÌÏÓÒÖÚÙÜÑçÇ".IndexOf(c);
                 if (i > -1) sb.Append("aaaeeeiiiooouuunAAAEEEIIIOOOUUUNcC".Substring(i, 1));
                 else sb.Append(c);
             }

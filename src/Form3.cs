@@ -33,9 +33,9 @@ namespace FileEncrypt
 
         private void decrypt(string user_id,string rep_id,string report_name,string app_name, string uploaded_filename,string mode,string Imp_id,string observation,string imp_name,string start_date,string end_date,string search_key,string filename)
         {
+            string foldername = "";
             try
             {
-                string foldername = "";
                 if (mode == "ONL")
                 {
                     foldername = user_id + "_" + mode;
@@ -106,7 +106,7 @@ namespace FileEncrypt
                 ProcessStartInfo psi = new ProcessStartInfo(PyScriptLocation);
                 psi.UseShellExecute = false;
                 psi.RedirectStandardOutput = true;
-                psi.Arguments = string.Format("{0} {1} {2} {3} {4} {5} {6} {7} {8} {9} {10} {11} {12}", outFile, user_id, rep_id, report_name, app_name, uploaded_filename, mode, Imp_id, observation, imp_name, start_date, end_date, search_key);
+                psi.Arguments = CommandLine.Quote(outFile, user_id, rep_id, report_name, app_name, uploaded_filename, mode, Imp_id, observation, imp_name, start_date, end_date, search_key);
                 using (Process process = Process.Start(psi))
                 {
 
@@ -130,8 +130,11 @@ namespace FileEncrypt
                 }
                 this.Close();
             }
-            catch (Exception)
+            catch (Exception h)
             {
+                MessageBox.Show(h.Message.ToString());
+                if (Directory.Exists(foldername))
+                    Directory.Delete(foldername, true);
                 this.Close();
             }
 

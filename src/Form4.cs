@@ -61,7 +61,7 @@ namespace FileEncrypt
                 System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo(PyScriptLocation);
                 psi.UseShellExecute = false;
                 psi.RedirectStandardOutput = true;
-                psi.Arguments = string.Format("{0} {1} {2} {3}", outFile, file1, file2, output);
+                psi.Arguments = CommandLine.Quote(outFile, file1, file2, output);
 
                 using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(psi))
                 {
@@ -87,6 +87,8 @@ namespace FileEncrypt
             catch (Exception h)
             {
                 MessageBox.Show(h.Message.ToString());
+                File.Delete(outFile);
+                this.Close();
             }
         }
 

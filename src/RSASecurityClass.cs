@@ -169,7 +169,7 @@ namespace FileEncrypt
                 encStream.Write(buffer, 0, bytesRead); //write it to the crypto stream
                 bytesWritten += bytesRead;
             }
-            encStream.Close(); fout.Close(); fin.Close();
+            try { encStream.Close(); } finally { fout.Close(); fin.Close(); }
         }
         public void EncryptFile(string FileToEncrypt, string FileToSaveEncryptionTo)
         {
@@ -215,6 +215,7 @@ namespace FileEncrypt
                 MessageBox.Show(bytesToRead.ToString());
 
                 byte[] buffer = reader.ReadBytes(bytesToRead);
+                File.Delete(FileToSaveDecryptionTo); //overwriting if it exists
                 while (buffer.Length > 0)
                 {
                     FileStream fsOut = new FileStream(FileToSaveDecryptionTo, FileMode.Append, FileAccess.Write);

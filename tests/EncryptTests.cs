@@ -49,6 +49,14 @@ namespace FileEncrypt.Tests
         }
 
         [Fact]
+        public void LogsTheErrorOfAMissingInputFolder()
+        {
+            Programs.Run("Encrypt", work, new string[0]);
+            string log = File.ReadAllText(Directory.GetFiles(Path.Combine(work, "Logs"), "Registro_log_*.txt")[0]);
+            Assert.Contains(Path.Combine(work, "Entrada"), log);
+        }
+
+        [Fact]
         public void SecondRunLogsAlreadyEncryptedAndKeepsTheFile()
         {
             RunEncrypt("a.txt", Encoding.UTF8.GetBytes("uno"));

@@ -6,6 +6,9 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 
+// One program at a time: a message box is answered with a key press on the one display.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace FileEncrypt.Tests
 {
     // Runs the built programs as the README does: mono, a working folder, python and PATH at stubs/python.
@@ -20,9 +23,9 @@ namespace FileEncrypt.Tests
             return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
         }
 
-        public static string Run(string program, string workingFolder, string[] args, IDictionary<string, string> variables = null)
+        public static string Run(string program, string workingFolder, string[] args, IDictionary<string, string> variables = null, bool answersAMessageBox = false)
         {
-            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, program + ".exe") + "\" " + string.Join(" ", args));
+            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, program + ".exe") + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")));
             psi.WorkingDirectory = workingFolder;
             psi.UseShellExecute = false;
             psi.RedirectStandardOutput = true;
@@ -33,12 +36,30 @@ namespace FileEncrypt.Tests
             using (var process = Process.Start(psi))
             {
                 var output = process.StandardOutput.ReadToEndAsync();
-                if (!process.WaitForExit(60000))
+                bool answered = false;
+                for (int waited = 0; !process.WaitForExit(500); waited += 500)
                 {
-                    process.Kill();
-                    throw new TimeoutException(program + " did not close: a message box may be waiting");
+                    if (waited >= 60000)
+                    {
+                        process.Kill();
+                        throw new TimeoutException(program + " did not close: a message box may be waiting");
+                    }
+                    if (answersAMessageBox && Xdotool("search --name ^OK$") == 0)
+                        answered = Xdotool("key Return") == 0;
                 }
+                if (answersAMessageBox && !answered)
+                    throw new InvalidOperationException(program + " closed without a message box");
                 return output.Result;
+            }
+        }
+
+        static int Xdotool(string args)
+        {
+            using (var xdotool = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                xdotool.StandardOutput.ReadToEnd();
+                xdotool.WaitForExit();
+                return xdotool.ExitCode;
             }
         }
 

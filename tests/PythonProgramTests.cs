@@ -17,12 +17,12 @@ namespace FileEncrypt.Tests
             return "[" + string.Join(", ", items.Select(i => "'" + i + "'")) + "]";
         }
 
-        string Run(string program, string script, string[] helpers, string[] args)
+        string Run(string program, string script, string[] helpers, string[] args, IDictionary<string, string> variables = null, bool answersAMessageBox = false)
         {
             Programs.EncryptScript(Path.Combine(work, script + "_encrypt.py"), Script);
             foreach (var helper in helpers)
                 Programs.EncryptScript(Path.Combine(work, helper + "_encrypt.py"), "# " + helper + "\n");
-            return Programs.Run(program, work, args);
+            return Programs.Run(program, work, args, variables, answersAMessageBox);
         }
 
         void AssertRan(string output, string[] passed, string folder, string script, string[] helpers)
@@ -36,7 +36,7 @@ namespace FileEncrypt.Tests
 
         static string[] Form3Args(string mode, string filename)
         {
-            return new[] { "u", "r1", "rep", "app", "up.csv", mode, "i1", "obs", "imp", "d1", "d2", "key", filename };
+            return new[] { "u", "r1", "rep", "app", "up.csv", mode, "i1", "an obs", "imp", "d1", "d2", "key", filename };
         }
 
         [Fact]
@@ -58,9 +58,22 @@ namespace FileEncrypt.Tests
         }
 
         [Fact]
-        public void Form3ClosesQuietlyWithoutItsScript()
+        public void Form3ShowsTheErrorWithoutItsScript()
         {
-            Assert.Equal("", Programs.Run("Form3", work, Form3Args("FULL", "absent")));
+            Assert.Equal("", Programs.Run("Form3", work, Form3Args("FULL", "absent"), answersAMessageBox: true));
+        }
+
+        [Theory]
+        [InlineData("Form3", "pullDataFromES", "IMP002 saveRecommendations", "u r1 rep app up FULL i1 obs imp d1 d2 key pullDataFromES")]
+        [InlineData("CommonInterface", "getUsageDetails", "gaUsageData", "p1 u1 t1 up qp al fv sd ed sk sv sc getUsageDetails lt dr lu")]
+        [InlineData("Form4", "compare", "", "f1.csv f2.csv out.csv compare")]
+        [InlineData("Decrypt_RunPy", "compare_view", "single_view2", "t1 compare_view dd kv")]
+        public void WithoutPythonTheErrorIsShownAndTheDecryptedScriptsRemoved(string program, string script, string helpers, string args)
+        {
+            var noPython = new Dictionary<string, string> { { "python", "/absent" } };
+            string[] helperList = helpers.Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal("", Run(program, script, helperList, args.Split(' '), noPython, answersAMessageBox: true));
+            Assert.All(Directory.GetFiles(work, "*", SearchOption.AllDirectories), f => Assert.EndsWith("_encrypt.py", f));
         }
 
         [Theory]
@@ -70,17 +83,17 @@ namespace FileEncrypt.Tests
         [InlineData("generatePPT", "keyPair trendServicecall")]
         public void CommonInterfaceRunsTheScriptWithItsHelpersAndArgumentsInOrder(string filename, string helpers)
         {
-            string[] args = { "p1", "u1", "t1", "up", "qp", "al", "fv", "sd", "ed", "sk", "sv", "sc", filename, "lt", "dr", "lu" };
+            string[] args = { "p1", "u1", "t1", "up", "q p", "al", "fv", "sd", "ed", "sk", "sv", "sc", filename, "lt", "dr", "lu" };
             string output = Run("CommonInterface", filename, helpers.Split(' '), args);
-            string[] passed = { "u1", "p1", "t1", "up", "qp", "al", "fv", "sd", "ed", "sk", "sv", "sc", "lt", "dr", "lu" };
+            string[] passed = { "u1", "p1", "t1", "up", "q p", "al", "fv", "sd", "ed", "sk", "sv", "sc", "lt", "dr", "lu" };
             AssertRan(output, passed, "p1_u1_t1", filename, helpers.Split(' '));
         }
 
         [Fact]
         public void Form4RunsTheScriptOnTwoFiles()
         {
-            string output = Run("Form4", "compare", new string[0], new[] { "f1.csv", "f2.csv", "out.csv", "compare" });
-            AssertRan(output, new[] { "f1.csv", "f2.csv", "out.csv" }, "pyFile", "compare", new string[0]);
+            string output = Run("Form4", "compare", new string[0], new[] { "f 1.csv", "f2.csv", "out.csv", "compare" });
+            AssertRan(output, new[] { "f 1.csv", "f2.csv", "out.csv" }, "pyFile", "compare", new string[0]);
         }
 
         [Theory]
@@ -91,9 +104,10 @@ namespace FileEncrypt.Tests
         {
             Programs.EncryptScript(Path.Combine(work, filename + "_encrypt.py"), "import os, sys\nprint(sys.argv[1:])\nprint(os.listdir(sys.argv[1]))\n");
             Programs.EncryptScript(Path.Combine(work, helper + "_encrypt.py"), "# helper\n");
-            string output = Programs.Run("Decrypt_RunPy", work, new[] { "t1", filename, "dd", "kv" });
-            Assert.Equal(List(new[] { "t1", "dd", "kv" }) + "\n" + List(new[] { helper + ".py" }) + "\n", output);
+            string output = Programs.Run("Decrypt_RunPy", work, new[] { "t1", filename, "dd", "k v" });
+            Assert.Equal(List(new[] { "t1", "dd", "k v" }) + "\n" + List(new[] { helper + ".py" }) + "\n", output);
             Assert.Empty(Directory.GetFileSystemEntries(Path.Combine(work, "t1")));
+            Assert.False(File.Exists(Path.Combine(work, filename + "_decrypt.py")));
         }
 
         [Fact]
@@ -109,8 +123,9 @@ namespace FileEncrypt.Tests
         [Fact]
         public void CallPyRunsDropDownValFromTheDocumentsFolder()
         {
-            File.WriteAllText(Path.Combine(work, "drop_downval.py"), "import sys\nprint(sys.argv[1:])\n");
-            string output = Programs.Run("CallPy", Programs.NewFolder(), new string[0], new Dictionary<string, string> { { "HOME", work } });
+            string documents = Directory.CreateDirectory(Path.Combine(work, "my documents")).FullName;
+            File.WriteAllText(Path.Combine(documents, "drop_downval.py"), "import sys\nprint(sys.argv[1:])\n");
+            string output = Programs.Run("CallPy", Programs.NewFolder(), new string[0], new Dictionary<string, string> { { "HOME", documents } });
             Assert.Equal("['Test_Var']\n\n", output);
         }
     }

@@ -60,7 +60,7 @@ namespace FileEncrypt.Tests
         }
 
         [Fact]
-        public void RsaFileOfSeveralBlocksDecryptsAfterTwoMessageBoxes()
+        public void RsaFileOfSeveralBlocksDecryptsOverAnOldFileAfterTwoMessageBoxes()
         {
             var rsa = new RSASecurityClass();
             byte[] bytes = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
@@ -78,6 +78,7 @@ namespace FileEncrypt.Tests
                 }
             };
             clicker.Start();
+            File.WriteAllText(Path.Combine(dir, "dec.bin"), "old content");
             rsa.DecryptFile(Path.Combine(dir, "enc.bin"), Path.Combine(dir, "dec.bin"));
             clicker.Stop();
 
