@@ -23,9 +23,9 @@ namespace FileEncrypt
         {
             string[] args = Environment.GetCommandLineArgs();
 
-            string PyScriptLocation = "python.exe";
+            string PythonLocation = "python.exe";
             string PythonScript = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "drop_downval.py");
-            ProcessStartInfo ScriptStart = new ProcessStartInfo(PyScriptLocation);
+            ProcessStartInfo ScriptStart = new ProcessStartInfo(PythonLocation);
 
             ScriptStart.UseShellExecute = false;
             ScriptStart.RedirectStandardOutput = true;

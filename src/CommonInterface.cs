@@ -81,9 +81,9 @@ namespace FileEncrypt
             }
             try
             {
-                string PyScriptLocation = Environment.GetEnvironmentVariable("python") + "\\python.exe";
+                string PythonLocation = Environment.GetEnvironmentVariable("python") + "\\python.exe";
 
-                ProcessStartInfo psi = new ProcessStartInfo(PyScriptLocation);
+                ProcessStartInfo psi = new ProcessStartInfo(PythonLocation);
                 psi.UseShellExecute = false;
                 psi.RedirectStandardOutput = true;
                 psi.Arguments = CommandLine.Quote(outFile, user_id, prj_id, test_name, uploaded_filename, qualified_path, additional_logpath, field_val, start_date, end_date, search_key, search_value,service_call,log_type,daterange,log_userid);
@@ -116,24 +116,24 @@ namespace FileEncrypt
             }
         }
 
-        void file_enc(FileStream fsCrypt, string filename, string testname, byte[] key, FileStream fsOut, CryptoStream cs)
+        void file_enc(FileStream fsCrypt, string filename, string foldername, byte[] key, FileStream fsOut, CryptoStream cs)
         {
             fsCrypt = new FileStream(filename + "_encrypt.py", FileMode.Open);
             cs = new CryptoStream(fsCrypt, RMCrypto.CreateDecryptor(key, key), CryptoStreamMode.Read);
 
-            if (!Directory.Exists(testname))
+            if (!Directory.Exists(foldername))
             {
-                DirectoryInfo dir = Directory.CreateDirectory(testname);
+                DirectoryInfo dir = Directory.CreateDirectory(foldername);
                 dir.Attributes = FileAttributes.Hidden | FileAttributes.Directory; 
 
             }
-            string gaUsageData = Path.Combine(testname, filename + ".py");
-            if (!File.Exists(gaUsageData))
+            string outFile = Path.Combine(foldername, filename + ".py");
+            if (!File.Exists(outFile))
             {
-                fsOut = new FileStream(gaUsageData, FileMode.Create);
-                int datafilename;
-                while ((datafilename = cs.ReadByte()) != -1)
-                    fsOut.WriteByte((byte)datafilename);
+                fsOut = new FileStream(outFile, FileMode.Create);
+                int data;
+                while ((data = cs.ReadByte()) != -1)
+                    fsOut.WriteByte((byte)data);
 
                 fsOut.Close();
                 cs.Close();

@@ -77,8 +77,8 @@ namespace FileEncrypt
             }
             try
             {
-                string PyScriptLocation = Environment.GetEnvironmentVariable("python") + "\\python.exe";
-                ProcessStartInfo psi = new ProcessStartInfo(PyScriptLocation);
+                string PythonLocation = Environment.GetEnvironmentVariable("python") + "\\python.exe";
+                ProcessStartInfo psi = new ProcessStartInfo(PythonLocation);
                 psi.UseShellExecute = false;
                 psi.RedirectStandardOutput = true;
                 psi.Arguments = CommandLine.Quote(outFile, testname,drilldown.ToString(),Keyvalue);
@@ -127,11 +127,11 @@ namespace FileEncrypt
                 dir.Attributes = FileAttributes.Hidden | FileAttributes.Directory;
 
             }
-            string sbpsinglepy = Path.Combine(testname, filename + ".py");
-            fsOut = new FileStream(sbpsinglepy, FileMode.Create);
-            int datafilename;
-            while ((datafilename = cs.ReadByte()) != -1)
-                fsOut.WriteByte((byte)datafilename);
+            string outFile = Path.Combine(testname, filename + ".py");
+            fsOut = new FileStream(outFile, FileMode.Create);
+            int data;
+            while ((data = cs.ReadByte()) != -1)
+                fsOut.WriteByte((byte)data);
 
             fsOut.Close();
             cs.Close();

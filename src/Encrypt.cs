@@ -229,13 +229,13 @@ namespace FileEncrypt
         internal static Encoding TryEncodingFile(String filename, Encoding encoding)
         {
             // strict check
-            var utf8Strict = Encoding.GetEncoding(encoding.BodyName,
+            var strictEncoding = Encoding.GetEncoding(encoding.BodyName,
                 new EncoderExceptionFallback(), new DecoderExceptionFallback());
 
             try
             {
                 using (var reader = new StreamReader(
-                    filename, utf8Strict, true))
+                    filename, strictEncoding, true))
                 {
                     while (!reader.EndOfStream)
                     {

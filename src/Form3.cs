@@ -101,9 +101,9 @@ namespace FileEncrypt
                     file_enc(fsCrypt, "SAP_reportView", foldername, key, fsOut, cs);
                     file_enc(fsCrypt, "SAPTcodeUsageAnalysis", foldername, key, fsOut, cs);
                 }
-                string PyScriptLocation = Environment.GetEnvironmentVariable("python") + "\\pythonw.exe";
+                string PythonLocation = Environment.GetEnvironmentVariable("python") + "\\pythonw.exe";
 
-                ProcessStartInfo psi = new ProcessStartInfo(PyScriptLocation);
+                ProcessStartInfo psi = new ProcessStartInfo(PythonLocation);
                 psi.UseShellExecute = false;
                 psi.RedirectStandardOutput = true;
                 psi.Arguments = CommandLine.Quote(outFile, user_id, rep_id, report_name, app_name, uploaded_filename, mode, Imp_id, observation, imp_name, start_date, end_date, search_key);
@@ -141,24 +141,24 @@ namespace FileEncrypt
 
         }
 
-        void file_enc(FileStream fsCrypt, string filename, string reportname, byte[] key, FileStream fsOut, CryptoStream cs)
+        void file_enc(FileStream fsCrypt, string filename, string foldername, byte[] key, FileStream fsOut, CryptoStream cs)
         {
             fsCrypt = new FileStream(filename + "_encrypt.py", FileMode.Open);
             cs = new CryptoStream(fsCrypt, RMCrypto.CreateDecryptor(key, key), CryptoStreamMode.Read);
 
-            if (!Directory.Exists(reportname))
+            if (!Directory.Exists(foldername))
             {
-                DirectoryInfo dir = Directory.CreateDirectory(reportname);
+                DirectoryInfo dir = Directory.CreateDirectory(foldername);
                 dir.Attributes = FileAttributes.Hidden | FileAttributes.Directory;
 
             }
-            string gaUsageData = Path.Combine(reportname, filename + ".py");
-            if (!File.Exists(gaUsageData))
+            string outFile = Path.Combine(foldername, filename + ".py");
+            if (!File.Exists(outFile))
             {
-                fsOut = new FileStream(gaUsageData, FileMode.Create);
-                int datafilename;
-                while ((datafilename = cs.ReadByte()) != -1)
-                    fsOut.WriteByte((byte)datafilename);
+                fsOut = new FileStream(outFile, FileMode.Create);
+                int data;
+                while ((data = cs.ReadByte()) != -1)
+                    fsOut.WriteByte((byte)data);
 
                 fsOut.Close();
                 cs.Close();

@@ -56,9 +56,9 @@ namespace FileEncrypt
 
             try
             {
-                string PyScriptLocation = Environment.GetEnvironmentVariable("python") + "\\python.exe";
+                string PythonLocation = Environment.GetEnvironmentVariable("python") + "\\python.exe";
 
-                System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo(PyScriptLocation);
+                System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo(PythonLocation);
                 psi.UseShellExecute = false;
                 psi.RedirectStandardOutput = true;
                 psi.Arguments = CommandLine.Quote(outFile, file1, file2, output);
