@@ -21,8 +21,6 @@ namespace FileEncrypt
         }
         private void CallPy_Load(object sender, EventArgs e)
         {
-            string[] args = Environment.GetCommandLineArgs();
-
             string PythonLocation = "python.exe";
             string PythonScript = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "drop_downval.py");
             ProcessStartInfo ScriptStart = new ProcessStartInfo(PythonLocation);

@@ -110,7 +110,7 @@ namespace FileEncrypt
             }
             catch (Exception h)
             {
-                MessageBox.Show(h.Message.ToString());
+                MessageBox.Show(h.Message);
                 Directory.Delete(foldername, true);
                 this.Close();
             }

@@ -81,7 +81,7 @@ namespace FileEncrypt
                 ProcessStartInfo psi = new ProcessStartInfo(PythonLocation);
                 psi.UseShellExecute = false;
                 psi.RedirectStandardOutput = true;
-                psi.Arguments = CommandLine.Quote(outFile, testname,drilldown.ToString(),Keyvalue);
+                psi.Arguments = CommandLine.Quote(outFile, testname,drilldown,Keyvalue);
 
                 using (Process process = Process.Start(psi))
                 {
@@ -108,7 +108,7 @@ namespace FileEncrypt
             }
             catch (Exception h)
             {
-                MessageBox.Show(h.Message.ToString());
+                MessageBox.Show(h.Message);
                 File.Delete(outFile);
                 if (Directory.Exists(testname))
                     foreach (FileInfo file in new DirectoryInfo(testname).GetFiles())

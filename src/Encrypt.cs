@@ -1,7 +1,6 @@
 using System;
 using System.Configuration;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -10,7 +9,6 @@ namespace FileEncrypt
 {
     class Encrypt
     {
-        [StructLayout(LayoutKind.Auto)]
         struct Hash
         {
             public string hash;
@@ -46,7 +44,7 @@ namespace FileEncrypt
                     //Creamos la carpeta si no existe
                     if (aperturaMultiple)
                     {
-                        DirectoryInfo carpetaLogsPath = Directory.CreateDirectory(pathlog);
+                        Directory.CreateDirectory(pathlog);
                     }
                     logwriter = new StreamWriter(pathlog + @"Registro_log_" + DateTime.Today.ToShortDateString().Replace(@"/", @"_") + ".txt");
                     logwriter.WriteLine("Registro de ejecuciones");
@@ -76,7 +74,7 @@ namespace FileEncrypt
                             if (!File.Exists(Path.Combine(pathAEncriptado, year)))
                             {
                                 //Creamos la carpeta
-                                DirectoryInfo carpetaHitorico = Directory.CreateDirectory(Path.Combine(pathAEncriptado, year));
+                                Directory.CreateDirectory(Path.Combine(pathAEncriptado, year));
                             }
                             //Comprobamos si el archivo ya estaba encriptado
                             if (File.Exists(Path.Combine(pathAEncriptado, year, nombrePrefijo + filename)))
@@ -129,7 +127,7 @@ namespace FileEncrypt
                 //Creamos la carpeta si no existe
                 if (aperturaMultiple)
                 {
-                    DirectoryInfo carpetaLogsPath = Directory.CreateDirectory(pathlog);
+                    Directory.CreateDirectory(pathlog);
                 }
                 if (!File.Exists(pathlog + @"Registro_log_" + DateTime.Today.ToShortDateString().Replace(@"/", @"_") + ".txt"))
                 {

@@ -132,7 +132,7 @@ namespace FileEncrypt
             }
             catch (Exception h)
             {
-                MessageBox.Show(h.Message.ToString());
+                MessageBox.Show(h.Message);
                 if (Directory.Exists(foldername))
                     Directory.Delete(foldername, true);
                 this.Close();

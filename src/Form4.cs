@@ -86,7 +86,7 @@ namespace FileEncrypt
             }
             catch (Exception h)
             {
-                MessageBox.Show(h.Message.ToString());
+                MessageBox.Show(h.Message);
                 File.Delete(outFile);
                 this.Close();
             }
