@@ -206,7 +206,7 @@ namespace FileEncrypt
             using (var file = new FileStream(
                 filename, FileMode.Open, FileAccess.Read))
             {
-                file.Read(bytes, 0, 4);
+                file.Read(bytes, 0, bytes.Length);
             }
 
             // Comprobación de que el archivo contiene el BOM

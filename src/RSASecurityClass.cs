@@ -141,7 +141,7 @@ namespace FileEncrypt
             CryptoStream encStream = new CryptoStream(fout, sm.CreateEncryptor(rijnKey, rijnIV),CryptoStreamMode.Write);
             while (bytesWritten < bytesTotal)
             {
-                bytesRead = fin.Read(buffer, 0, 100); //read our block size
+                bytesRead = fin.Read(buffer, 0, buffer.Length); //read our block size
                 encStream.Write(buffer, 0, bytesRead); //write it to the crypto stream
                 bytesWritten += bytesRead;
             }
@@ -165,7 +165,7 @@ namespace FileEncrypt
             CryptoStream encStream = new CryptoStream(fout,sm.CreateDecryptor(rijnKey,rijnIV),CryptoStreamMode.Write);
             while (bytesWritten < bytesTotal)
             {
-                bytesRead = fin.Read(buffer, 0, 100); //read block size
+                bytesRead = fin.Read(buffer, 0, buffer.Length); //read block size
                 encStream.Write(buffer, 0, bytesRead); //write it to the crypto stream
                 bytesWritten += bytesRead;
             }
