@@ -162,14 +162,14 @@ namespace FileEncrypt
 
             //create crypto stream
             SymmetricAlgorithm sm = SymmetricAlgorithm.Create();
-            CryptoStream encStream = new CryptoStream(fout,sm.CreateDecryptor(rijnKey,rijnIV),CryptoStreamMode.Write);
+            CryptoStream decStream = new CryptoStream(fout,sm.CreateDecryptor(rijnKey,rijnIV),CryptoStreamMode.Write);
             while (bytesWritten < bytesTotal)
             {
                 bytesRead = fin.Read(buffer, 0, buffer.Length); //read block size
-                encStream.Write(buffer, 0, bytesRead); //write it to the crypto stream
+                decStream.Write(buffer, 0, bytesRead); //write it to the crypto stream
                 bytesWritten += bytesRead;
             }
-            try { encStream.Close(); } finally { fout.Close(); fin.Close(); }
+            try { decStream.Close(); } finally { fout.Close(); fin.Close(); }
         }
         public void EncryptFile(string FileToEncrypt, string FileToSaveEncryptionTo)
         {
